@@ -789,6 +789,29 @@ namespace mellatix
 			}
 			return ( Encoding.GetEncoding( encoding ) );
 		}
+
+		//----------------------------------------------------------------
+		//	パス区切りの変換
+		//----------------------------------------------------------------
+		//	'\' を '/' にして返す。
+		public static string ToSlash(this string path)
+		{
+			return ( path.Replace('\\', '/') );
+		}
+
+		//	'\' と '/' を、この環境のディレクトリ区切り文字にして返す。
+		public static string ToDirSeparator(this string path)
+		{
+			return ( path.Replace('\\', System.IO.Path.DirectorySeparatorChar).Replace('/', System.IO.Path.DirectorySeparatorChar) );
+		}
+
+		//----------------------------------------------------------------
+		//	文字列 separator で分割する。removeEmptyEntries で空の要素を除く。
+		//----------------------------------------------------------------
+		public static string[] Split(this string str, string separator, bool removeEmptyEntries)
+		{
+			return ( str.Split(separator, removeEmptyEntries ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None) );
+		}
 	}
 
 	//-------- -------- -------- -------- -------- --------
@@ -899,7 +922,8 @@ namespace mellatix
 			{
 				p = path.SlashedPath.Replace( "#", "%23" );
 			}
-			return ( new System.Uri( UIR_FILE_PATH + p ) );
+			// A rooted path here ("/tmp/a") brings its own slash, which "file:///" already ends with.
+			return ( new System.Uri( UIR_FILE_PATH + (p.StartsWith("/") ? p.Substring(1) : p) ) );
 		}
 		//----------------------------------------------------------------
 		//	リソースファイルを assembly のリソースから、

@@ -136,7 +136,7 @@ namespace mellatix
                 using (CryptoStream cs = new CryptoStream(ms, crypto.Encryptor, CryptoStreamMode.Write))
                 {
                     if (size < 0)
-                        size = data.Length;
+                        size = data.Length - offset;
                     cs.Write(data, offset, size);
                     cs.FlushFinalBlock();
                     return ms.ToArray();
@@ -154,7 +154,7 @@ namespace mellatix
                     using (CryptoStream cs = new CryptoStream(ms, crypto.Decryptor, CryptoStreamMode.Write))
                     {
                         if (size < 0)
-                            size = data.Length;
+                            size = data.Length - offset;
 
                         cs.Write(data, offset, size);
                         cs.FlushFinalBlock();

@@ -50,10 +50,8 @@ namespace mellatix {
 							continue;
 						}
 						if (comPos >= 0) {
-							// Skips past the closing marker assuming it is two characters long; a
-							// multiCommentEnd of another length leaves stray characters or cuts
-							// real text.
-							line = line.Substring(comPos + 2);
+							// Skips past the closing marker, whatever its length.
+							line = line.Substring(comPos + multiCommentEnd.Length);
 							multiComment = false;
 						}
 					}
@@ -362,6 +360,12 @@ namespace mellatix {
 
 
 	////////////////////////////////////////////
+
+	// ディレクトリ走査のデリゲートの戻り値: Skip はそのディレクトリに入らない、Break は走査を中止する。
+	public enum FindFirstFileReturn { Continue, Skip, Break }
+
+	// 走査で見つかったものの種別: ReturnDir はサブディレクトリの走査を終えて戻ったとき。
+	public enum FileKind { File, Dir, ReturnDir }
 
 	public static class FileUtil
 	{
@@ -842,9 +846,9 @@ namespace mellatix {
 		}
 		public virtual void Copy(SPath s)
 		{
-			// _wildcard is not copied, so a clone of a wildcard path reports IsWildcard false.
 			_path = s._path;
 			_relative = s._relative;
+			_wildcard = s._wildcard;
 		}
 		public void ChangeExtension(String ext)
 		{
@@ -862,9 +866,7 @@ namespace mellatix {
 		public void ChangeToFullPath()
 		{
 			_path = FullPath;
-			// After this call _relative is true for a rooted path, which is the opposite of how
-			// the Path setter sets it.
-			_relative = System.IO.Path.IsPathRooted(_path);
+			_relative = !System.IO.Path.IsPathRooted(_path);
 		}
 		public SPath GetRelative(SPath path)
 		{

@@ -74,6 +74,32 @@ public class Plugin
 }
 
 /// <summary>
+/// Wraps the type that an add-on's instances are made from.
+/// </summary>
+public class SType
+{
+    Type _type;
+
+    public Type RefType {
+        get {
+            return _type;
+        }
+    }
+
+    public SType(Type type)
+    {
+        _type = type;
+    }
+}
+
+/// <summary>
+/// Implemented by the class of each add-on; its members are the callers' own.
+/// </summary>
+public interface IPluginBase
+{
+}
+
+/// <summary>
 /// Keeps add-ons in insertion order, with lookups by name and by library file.
 /// </summary>
 public class PluginGroup : IEnumerable<Plugin>

@@ -152,14 +152,15 @@ namespace mellatix
 				switch (s_location) {
 					case LocationType.JP:
 						_year = int.Parse(match.Groups[1].Value);
+						_month = int.Parse(match.Groups[2].Value);
 						_day = int.Parse(match.Groups[3].Value);
 						break;
 					case LocationType.US:
-						_day = int.Parse(match.Groups[1].Value);
+						_month = int.Parse(match.Groups[1].Value);
+						_day = int.Parse(match.Groups[2].Value);
 						_year = int.Parse(match.Groups[3].Value);
 						break;
 				}
-				_month = int.Parse(match.Groups[2].Value);
 				_hour = int.Parse(match.Groups[4].Value);
 				_minute = int.Parse(match.Groups[5].Value);
 				_second = int.Parse(match.Groups[6].Value);
@@ -172,14 +173,15 @@ namespace mellatix
 				switch (s_location) {
 					case LocationType.JP:
 						_year = int.Parse(match.Groups[1].Value);
+						_month = int.Parse(match.Groups[2].Value);
 						_day = int.Parse(match.Groups[3].Value);
 						break;
 					case LocationType.US:
-						_day = int.Parse(match.Groups[1].Value);
+						_month = int.Parse(match.Groups[1].Value);
+						_day = int.Parse(match.Groups[2].Value);
 						_year = int.Parse(match.Groups[3].Value);
 						break;
 				}
-				_month = int.Parse(match.Groups[2].Value);
 				return;
 			}
 			

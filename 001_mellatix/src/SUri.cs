@@ -224,4 +224,24 @@ namespace mellatix
             }
         }
     }
+
+    /// <summary>
+    /// Makes an SUri from its text, so that an SUri can be given as a string (in XML, for example).
+    /// </summary>
+    public class SUriTypeConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            if (value is string exUri)
+            {
+                return new SUri(exUri);
+            }
+            return base.ConvertFrom(context, culture, value);
+        }
+    }
 }

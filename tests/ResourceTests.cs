@@ -1,0 +1,58 @@
+// Tests of the resource jobs of mellatix: JSON, embedded resources, resource and file URIs, SUri
+// (M19-M22).
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using mellatix;
+using Xunit;
+
+namespace Tests
+{
+	public class ResourceTests
+	{
+		const string MimeResource = "resources/mimeTypes.txt";
+
+		[Fact]
+		public void M20_ReadResources_AndSaveOneToTemporaryFile()
+		{
+			string text = Resource.ReadTextResource("/" + MimeResource, null, typeof(SMime));
+			Assert.StartsWith("html htm shtml\ntext/html\n", text);
+			byte[] bytes = Resource.ReadBinaryResource(MimeResource, typeof(SMime));
+			Assert.Equal(text, System.Text.Encoding.UTF8.GetString(bytes));
+			using (Stream stream = Resource.GetResourceStream(MimeResource, typeof(SMime))) {
+				Assert.Equal(bytes.Length, stream.Length);
+			}
+			Assert.Null(Resource.ReadTextResource("resources/none.txt", null, typeof(SMime)));
+			Assert.Null(Resource.ReadBinaryResource("resources/none.txt", typeof(SMime)));
+
+			string dirName = "mellatix_res_" + Guid.NewGuid().ToString("N");
+			string saved = Resource.WriteResourceToTmpFile(MimeResource, dirName, typeof(SMime));
+			Assert.EndsWith("mimeTypes.txt", saved);
+			Assert.Equal(bytes, File.ReadAllBytes(saved));
+			Assert.Null(Resource.WriteResourceToTmpFile("resources/none.txt", dirName + "x", typeof(SMime)));
+			File.Delete(saved);
+		}
+
+		[Fact]
+		public void M22_SUri_FilePathResourceAndSearch()
+		{
+			TestUtil.RegisterPackScheme();
+			var file = (SUri)TypeDescriptor.GetConverter(typeof(SUri)).ConvertFrom("/tmp/a b.txt");
+			Assert.Equal("/tmp/a b.txt", file.Path.Path);
+			Assert.Equal("/tmp/a b.txt", file.Uri.LocalPath);
+
+			Assert.Equal("pack://application:,,,/images/icon.png", new SUri("@images/icon.png").Uri.ToString());
+			Assert.Equal("pack://application:,,,/Lib;component/images/icon.png", new SUri("@Lib:images/icon.png").Uri.ToString());
+
+			string dll = typeof(ResourceTests).Assembly.Location;
+			var search = new SUri("#" + dll + ":images/.*");
+			Assert.Equal(new[] { "pack://application:,,,/Tests;component/images/icon.png", "pack://application:,,,/Tests;component/images/logo.png" },
+				search.Uris.Select(u => u.ToString()).OrderBy(u => u));
+			Assert.Equal("pack://application:,,,/Tests;component/views/main.xaml", new SUri("@" + dll + ":main.xaml").Uri.ToString());
+			Assert.False(new SUri("@" + dll + ":none.png").IsAvarable);
+			Assert.Throws<InvalidOperationException>(() => new SUri("@" + dll + ":.*png"));
+			Assert.Throws<InvalidOperationException>(() => new SUri("#:x"));
+		}
+	}
+}
