@@ -13,7 +13,7 @@ namespace TCPDebugTrace {
   public class TCPDebugTrace {
     private string _errorMessage;
     private HttpClient _client = new HttpClient();
-    private const string HOST = "https://www.fenneto.example";
+    private static readonly string HOST = Environment.GetEnvironmentVariable("TCPDEBUGTRACE_HOST") ?? "https://www.fenneto.example";
 
     private static string Key = StrEnc.DecodeKey(
       "ENCODED_KEY_PLACEHOLDER");
