@@ -1,6 +1,7 @@
 // Tests of the resource jobs of mellatix: JSON, embedded resources, resource and file URIs, SUri
 // (M19-M22).
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,22 @@ namespace Tests
 	public class ResourceTests
 	{
 		const string MimeResource = "resources/mimeTypes.txt";
+
+		[Fact]
+		public void M19_JsonToDictionary()
+		{
+			var json = JsonToDictionary.ParseJson("{\"a\": 1, \"b\": [true, null, \"x\", 2.5], \"c\": {\"d\": false},}");
+			Assert.Equal(1m, json["a"]);
+			Assert.Equal(new object[] { true, null, "x", 2.5m }, (List<object>)json["b"]);
+			Assert.Equal(false, ((Dictionary<string, object>)json["c"])["d"]);
+
+			string file = Path.Combine(TestUtil.TempDir(), "data.json");
+			File.WriteAllText(file, "{\"name\": \"日本\"}", System.Text.Encoding.Unicode);
+			Assert.Equal("日本", JsonToDictionary.ParseJsonFile(file, "utf-16")["name"]);
+			Assert.Null(JsonToDictionary.ParseJson("[1, 2]"));
+			Assert.Null(JsonToDictionary.ParseJson("{\"a\": "));
+			Assert.Null(JsonToDictionary.ParseJsonFile(file + ".missing"));
+		}
 
 		[Fact]
 		public void M20_ReadResources_AndSaveOneToTemporaryFile()
@@ -32,6 +49,25 @@ namespace Tests
 			Assert.Equal(bytes, File.ReadAllBytes(saved));
 			Assert.Null(Resource.WriteResourceToTmpFile("resources/none.txt", dirName + "x", typeof(SMime)));
 			File.Delete(saved);
+		}
+
+		[Fact]
+		public void M21_ResourceAndFileUris_ListResources()
+		{
+			TestUtil.RegisterPackScheme();
+			var tests = SAssembly.GetTypeAssembly(typeof(ResourceTests));
+			string dll = tests.RefAssembly.Location;
+			Assert.Equal("pack://application:,,,/img/a.png", Resource.Uri("img/a.png").ToString());
+			Assert.Equal("pack://application:,,,/Tests;component/img/a.png", Resource.Uri(tests, "img/a.png").ToString());
+			Assert.Equal("pack://application:,,,/Lib;component/img/a.png", Resource.Uri("Lib", "img/a.png").ToString());
+			Assert.Equal("file:///tmp/a%23b.txt", Resource.UriFile("/tmp/a#b.txt").AbsoluteUri);
+			Assert.Equal(Path.GetFullPath("a b.txt"), Resource.UriFile("a b.txt").LocalPath);
+
+			Assert.Equal(new[] { "images/icon.png", "images/logo.png" },
+				Resource.EnumerateResourceFiles(tests, "^IMAGES/").Select(p => p.Path).OrderBy(p => p));
+			Assert.Equal(new[] { "pack://application:,,,/Tests;component/views/main.xaml" },
+				Resource.EnumerateResourceFiles(dll, "xaml$").Select(u => u.ToString()));
+			Assert.Empty(Resource.EnumerateResourceFiles(typeof(SMime).Assembly.Location + ".missing", ".*"));
 		}
 
 		[Fact]

@@ -245,7 +245,7 @@ namespace mellatix {
 		}
 		public void SetByteBuffer(ByteBuffer bf)
 		{
-			Writer.Write(bf.Buffer);
+			Writer.Write(bf.ToArray());
 		}
 		
 		// 部分的なデータ読み込み
