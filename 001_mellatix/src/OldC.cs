@@ -199,12 +199,12 @@ namespace mellatix
 				precision = 1;
 			}
 			string e = ExponentDigits(v, precision - 1);
-			int exponent = int.Parse(e.Substring(e.IndexOf('e') + 1), CultureInfo.InvariantCulture);
+			int ep = e.IndexOf('e');
+			int exponent = int.Parse(e.Substring(ep + 1), CultureInfo.InvariantCulture);
 			if (exponent >= -4 && exponent < precision)
 			{
 				return ( TrimFraction(v.ToString("F" + (precision - 1 - exponent), CultureInfo.InvariantCulture)) );
 			}
-			int ep = e.IndexOf('e');
 			return ( TrimFraction(e.Substring(0, ep)) + e.Substring(ep) );
 		}
 
