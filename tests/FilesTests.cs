@@ -26,6 +26,12 @@ namespace Tests
 			SFiles.ReadConfigFile(file, (line, no) => { read.Add(line); return true; }, "#", "<!--", "-->");
 			Assert.Equal(new[] { "a", "b", "c" }, read);
 
+			// Inside a block only its end counts: a "//" line is dropped, a "//" before the end is not used.
+			File.WriteAllLines(file, new[] { "a = 1", "/* old", "b = 2 // was 3", "*/", "c = 3", "/* header", "note // x */ k = v", "m = 1" });
+			read.Clear();
+			SFiles.ReadConfigFile(file, (line, no) => { read.Add(no + ":" + line); return true; });
+			Assert.Equal(new[] { "1:a = 1", "5:c = 3", "7:k = v", "8:m = 1" }, read);
+
 			Assert.False(SFiles.ReadConfigFile(file + ".missing", (line, no) => true));
 		}
 

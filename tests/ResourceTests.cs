@@ -46,6 +46,7 @@ namespace Tests
 			string dirName = "mellatix_res_" + Guid.NewGuid().ToString("N");
 			string saved = Resource.WriteResourceToTmpFile(MimeResource, dirName, typeof(SMime));
 			Assert.EndsWith("mimeTypes.txt", saved);
+			Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), dirName, "mimeTypes.txt")));
 			Assert.Equal(bytes, File.ReadAllBytes(saved));
 			Assert.Null(Resource.WriteResourceToTmpFile("resources/none.txt", dirName + "x", typeof(SMime)));
 			File.Delete(saved);

@@ -76,6 +76,8 @@ namespace Tests
 			Assert.Equal("1.5KB", StringUtil.ByteSizeString(1536));
 			Assert.Equal("3.2MB", StringUtil.ByteSizeString(3 * 1024 * 1024 + 220 * 1024));
 			Assert.Equal("1,200.0GB", StringUtil.ByteSizeString(1200L * 1024 * 1024 * 1024));
+			// The rounding carries into the whole part: 1.96 MB and 3.97 GB.
+			Assert.Equal(new[] { "2.0MB", "4.0GB" }, Array.ConvertAll(new[] { 2055209L, 4262755041L }, StringUtil.ByteSizeString));
 			Assert.Throws<FormatException>(() => StringUtil.ToInt("4x"));
 		}
 

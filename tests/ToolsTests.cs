@@ -48,6 +48,7 @@ namespace Tests
 			Assert.Equal(new[] { "in.txt", "out.txt" }, map.MainArgs);
 			Assert.Equal(new[] { "zz" }, map.UnknownSwitcheKeys);
 			Assert.Equal("Options:[ '/n 3', '/name x y', '/v', '/zz', 'in.txt', 'out.txt', Command : 1 ]", map.ToString());
+			Assert.Equal("-a -b", new ArgumentMap(new[] { "-a", "-b" }, rules).UnknownSwitchesStringHyphen);
 
 			var other = new ArgumentMap(new[] { "-rate", "0.5", "extra.txt", "in.txt" }, rules);
 			Assert.Equal(0, other.CommandNo);
@@ -81,6 +82,12 @@ namespace Tests
 			Assert.True(bits[1]);
 			Assert.Equal(129, bits.Size);
 			Assert.Throws<IndexOutOfRangeException>(() => bits[129]);
+			// A size that is not a multiple of 32 keeps its last word, also when it grows.
+			var odd = new BitBuffer(40);
+			for (int i = 0; i < 41; i++) {
+				odd.AddBit(true);
+			}
+			Assert.Equal(new[] { -1, 0x1FF, 0, 0, 0, 0 }, odd.Buffer);
 
 			Assert.Equal(0x70u, new BitField(4, 3).Mask);
 			Assert.Equal(7, new BitField(4, 3).GetValue(0xF5));
@@ -159,6 +166,7 @@ namespace Tests
 			Assert.Equal(2, CharUtil.GetByte('あ'));
 			Assert.Equal(1, CharUtil.GetByte('ｱ'));
 			Assert.Equal(new[] { 0, 1, 3, 5 }, CharUtil.GetByteOffset("aあいb"));
+			Assert.Equal(new[] { 4, 6 }, new[] { CharUtil.GetByte("aあb"), CharUtil.GetByte("漢字ｶﾅ") });
 		}
 
 		[Fact]

@@ -446,7 +446,7 @@ namespace mellatix
       {
         if (sw > 0)
         {
-          sb.Append(", ");
+          sb.Append(separator);
         }
         if (item.Value == null)
         {
@@ -474,7 +474,7 @@ namespace mellatix
       {
         if (sw > 0)
         {
-          sb.Append(", ");
+          sb.Append(separator);
         }
         if (item.Value == null)
         {

@@ -246,21 +246,20 @@ namespace mellatix
 
 			if (gb > 0)
 			{
-				double g = (double)byteSize / (1024.0 * 1024.0 * 1024.0) - gb;
-				// The whole part is formatted with thousands separators, and the fraction's
-				// leading "0." is dropped from the one-decimal text; 1.5 MB gives "1" + "." +
-				// "5MB".
-				return (string.Format("{0:#,0}", gb) + "." + OldC.sprintf("%.1fGB", g).Substring(2));
+				long g = (long)((double)byteSize * 10.0 / (1024.0 * 1024.0 * 1024.0) + 0.5);
+				// The size is rounded to tenths before it is split, so 1.96 MB gives "2.0MB"; the
+				// whole part is formatted with thousands separators.
+				return (string.Format("{0:#,0}", g / 10) + "." + OldC.sprintf("%dGB", g % 10));
 			}
 			if (mb > 0)
 			{
-				double m = ((double)byteSize / (1024.0 * 1024.0) - mb);
-				return (string.Format("{0:#,0}", mb) + "." + OldC.sprintf("%.1fMB", m).Substring(2));
+				long m = (long)((double)byteSize * 10.0 / (1024.0 * 1024.0) + 0.5);
+				return (string.Format("{0:#,0}", m / 10) + "." + OldC.sprintf("%dMB", m % 10));
 			}
 			else if (kb > 0)
 			{
-				double k = ((double)byteSize / 1024.0 - kb);
-				return (string.Format("{0:#,0}", kb) + "." + OldC.sprintf("%.1fKB", k).Substring(2));
+				long k = (long)((double)byteSize * 10.0 / 1024.0 + 0.5);
+				return (string.Format("{0:#,0}", k / 10) + "." + OldC.sprintf("%dKB", k % 10));
 			}
 			else
 			{
@@ -1102,9 +1101,8 @@ namespace mellatix
 			if (resourcePath != null)
 			{
 				string[] sp = resourcePath.Split("/", true);
-				// The file name is the last segment of resourcePath, and the separator here is a
-				// backslash.
-				string filepath = tmp + "\\" + sp[sp.Length - 1];
+				// The file name is the last segment of resourcePath, inside the temporary directory.
+				string filepath = System.IO.Path.Combine(tmp, sp[sp.Length - 1]);
 				if (SPath.FromPath(filepath).IsExists)
 				{
 					// A file that already exists is returned as it is, without comparing its

@@ -65,9 +65,8 @@ public class BitBuffer
   /// 内容の破棄
   /// </summary>
   public void Clear(int initialSize = BLOCK_SIZE ) {
-    // Sizes the array in 32-bit words: 128 bits give 4 ints. A size not a multiple of 32 loses the
-    // remainder, e.g. 40 gives 1 word while _reserve claims 40.
-    _buffer = new int[ ( initialSize >> 5 ) ];
+    // Sizes the array in 32-bit words, rounded up: 128 bits give 4 ints, 40 give 2.
+    _buffer = new int[ ( ( initialSize + 31 ) >> 5 ) ];
     _reserve = initialSize;
     _current = 0;
   }
@@ -77,10 +76,10 @@ public class BitBuffer
   /// </summary>
   public void AddBit(bool bit) {
     if( _current >= _reserve ) {
-      int size = _reserve>>5;
+      int size = _buffer.Length;
       // Grows by one block of 128 bits (4 words), copying the old words over.
       _reserve += BLOCK_SIZE;
-      int[] newbuf = new int[ ( _reserve>>5 ) ];
+      int[] newbuf = new int[ ( ( _reserve + 31 )>>5 ) ];
       for(int i=0;i<size;i++) {
         newbuf[i] = _buffer[i];
       }

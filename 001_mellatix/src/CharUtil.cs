@@ -119,9 +119,12 @@ namespace mellatix
         /// <returns>The bytes of the number of characters.</returns>
         public static int GetByte(string str)
         {
-            // This counts ASCII bytes, which means one per UTF-16 unit, so it does not match the
-            // per-character GetByte(char) counting 2 for full-width characters.
-            return Encoding.ASCII.GetByteCount(str);
+            int count = 0;
+            foreach (char c in str)
+            {
+                count += GetByte(c);
+            }
+            return count;
         }
 
         /// <summary>

@@ -34,26 +34,16 @@ namespace mellatix {
 					// An inner line with no block end is dropped whole, but lineCounter still
 					// advances so callback numbers match physical lines.
 					if (multiComment) {
-						comPos = line.IndexOf(comment);
-						comPos2 = line.IndexOf(multiCommentEnd);
-						if (comPos >= 0 && comPos2 >= 0) {
-							// While inside a block comment, a single-line marker only matters if
-							// it comes after the block end; when it comes first it is ignored and
-							// the block end is used.
-							comPos = comPos > comPos2 ? comPos2 : -1;
-						} else if (comPos >= 0) {
-							comPos = -1;
-						} else if (comPos2 >= 0) {
-							comPos = comPos2;
-						} else {
+						// While inside a block comment only the block end matters; a single-line
+						// marker before or without it is part of the comment.
+						comPos = line.IndexOf(multiCommentEnd);
+						if (comPos < 0) {
 							lineCounter++;
 							continue;
 						}
-						if (comPos >= 0) {
-							// Skips past the closing marker, whatever its length.
-							line = line.Substring(comPos + multiCommentEnd.Length);
-							multiComment = false;
-						}
+						// Skips past the closing marker, whatever its length.
+						line = line.Substring(comPos + multiCommentEnd.Length);
+						multiComment = false;
 					}
 
 					comPos = line.IndexOf(comment);
