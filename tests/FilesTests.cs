@@ -138,6 +138,9 @@ namespace Tests
 			Assert.True(FileUtil.Copy(root, target));
 			Assert.Equal("Sub1/deep/d.txt", File.ReadAllText(Path.Combine(target, "Sub1", "deep", "d.txt")));
 			Assert.Equal("sub2/e.txt", File.ReadAllText(Path.Combine(target, "sub2", "e.txt")));
+			Assert.True(FileUtil.Copy(Path.Combine(root, "*.txt"), target + "2"));
+			Assert.Equal("Sub1/deep/d.txt", File.ReadAllText(Path.Combine(target + "2", "Sub1", "deep", "d.txt")));
+			Assert.False(File.Exists(Path.Combine(target + "2", "a.log")));
 
 			string file = Path.Combine(target, "b.txt");
 			string copy = Path.Combine(target, "b2.txt");
@@ -201,6 +204,7 @@ namespace Tests
 			Assert.False(relative.IsRelative);
 			Assert.Equal(Path.GetFullPath("docs/notes.txt").ToSlash(), relative.SlashedPath);
 			Assert.True(relative.Equals(SPath.FromPath(Path.GetFullPath("docs/notes.txt"))));
+			Assert.Single(new HashSet<SPath> { SPath.FromPath(dir + "/A.txt"), SPath.FromPath(dir + "/a.txt") });
 
 			var wildcard = SPath.FromPath(dir + "/*.txt");
 			Assert.True(wildcard.IsWildcard);

@@ -295,6 +295,8 @@ namespace Tests
 				Assert.Equal("1 01:01:01", span.ToString());
 				Assert.Equal("-02:00", (-new SDate("2:00:00")).ToString());
 				Assert.True(new SDate(2020, 1, 1) < new SDate(2020, 1, 2));
+				SDate none = null;
+				Assert.True(none == null && none != jp && jp != null);
 				Assert.Equal(1, new SDate(2021, 1, 1).CompareTo(new SDate(2020, 12, 31)));
 				Assert.Throws<ArgumentException>(() => new SDate("2020/13"));
 				Assert.Throws<ArgumentException>(() => new SDate(2020, 1, 1) + new SDate(2020, 1, 1));
@@ -356,6 +358,8 @@ namespace Tests
 			Assert.Throws<ICSharpCode.SharpZipLib.Zip.ZipException>(() => new SZip(zip, unzipped, false) { Password = "wrong" }.Do());
 			Assert.True(new SZip(zip, unzipped, false) { Password = "pw" }.Do());
 			Assert.Equal("beta", File.ReadAllText(Path.Combine(unzipped, "sub", "b.txt")));
+			Assert.True(new SZip(zip, Path.Combine(work, "plain")) { Password = "pw" }.Do());
+			Assert.Equal("alpha", File.ReadAllText(Path.Combine(work, "plain", "a.txt")));
 
 			string fileZip = Path.Combine(work, "file.zip");
 			Assert.True(new SZip(Path.Combine(source, "a.txt"), fileZip).Do());
@@ -407,12 +411,12 @@ namespace Tests
 		[Fact]
 		public void M39_ObjectToXmlAndBack()
 		{
-			var record = new SampleRecord { Name = "a <b>", Values = new[] { 1, 2 } };
+			var record = new SampleRecord { Name = "a <b>\nc", Values = new[] { 1, 2 } };
 			string xml = SerializeUtil.Serialize(record);
 			Assert.StartsWith("<SampleRecord", xml);
 			Assert.DoesNotContain("<?xml", xml);
 			var back = (SampleRecord)SerializeUtil.Deserialize(xml, typeof(SampleRecord));
-			Assert.Equal("a <b>", back.Name);
+			Assert.Equal("a <b>\nc", back.Name);
 			Assert.Equal(new[] { 1, 2 }, back.Values);
 			Assert.Throws<InvalidOperationException>(() => SerializeUtil.Deserialize("<Other />", typeof(SampleRecord)));
 		}

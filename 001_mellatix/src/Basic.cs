@@ -197,7 +197,7 @@ namespace mellatix
 				{
 					// A prefix character always consumes the next character as its pair, so each
 					// prefix must be followed by one Base64 character.
-					int ch2 = Base64Chrs.IndexOf(base256[++i]);
+					int ch2 = ++i < len ? Base64Chrs.IndexOf(base256[i]) : -1;
 					if (ch2 < 0)
 					{
 						return (null);
@@ -331,10 +331,10 @@ namespace mellatix
 				}
 				if (s == "..")
 				{
-					if (ret.Count <= 0)
+					if (ret.Count <= 0 || (ret.Count == 1 && ret[0].IndexOf(':') >= 0))
 					{
-						// ".." above the first kept segment returns null; the drive counts as a
-						// segment, so "C:/.." gives "C:" but "C:/../.." gives null.
+						// ".." above the root returns null; a drive is the root, so "C:/a/.." gives
+						// "C:" but "C:/.." gives null.
 						return ( null );
 					}
 					ret.RemoveAt(ret.Count - 1);
@@ -628,8 +628,8 @@ namespace mellatix
 				string[] res = pr.Split('=');
 				if ( res.Length == 2  )
 				{
-					// Only the value is unescaped, and a repeated key makes Dictionary.Add throw.
-					ret.Add(res[0], Uri.UnescapeDataString(res[1]));
+					// Only the value is unescaped, and a repeated key keeps its last value.
+					ret[res[0]] = Uri.UnescapeDataString(res[1]);
 				}
 			}
 			return ( ret );
@@ -938,6 +938,11 @@ namespace mellatix
 					// Compiled WPF resources are stored in one stream named after the assembly
 					// with ".g.resources".
 					string stmName = asm.GetName().Name + ".g.resources";
+					if (asm.GetManifestResourceInfo(stmName) == null)
+					{
+						// No compiled resources: nothing to list.
+						yield break;
+					}
 					//	リソースを取得。
 					using (System.IO.Stream stm = asm.GetManifestResourceStream(stmName))
 					using (var reader = new System.Resources.ResourceReader(stm))

@@ -670,7 +670,7 @@ namespace mellatix
 
         public ByteBuffer GetByteBuffer(int size, int? offset = null)
         {
-            return new ByteBuffer(GetByteArray(size, offset));
+            return new ByteBuffer(GetByteArray(size, offset)) { ByteOrder = _endian };
         }
 
         public byte[] GetBytes(int? offset = null)

@@ -489,11 +489,12 @@ namespace mellatix {
 						return false;
 					}
 					bool hasError = false;
-					FindFirstFile(srcPath, true/*proc dir*/, true/*subdir*/, (path, kind) =>
+					// A folder that cannot be listed makes the walk give null, which counts as an error.
+					int? walked = FindFirstFile(srcPath, true/*proc dir*/, true/*subdir*/, (path, kind) =>
 					{
 						// Rebuilds each found path under the destination using its path relative
-						// to the source root.
-						var dest = SPath.FromPath(((String)destPt) + "/" + srcPt.GetRelative(path).Path);
+						// to the source root, the folder of a wildcard source.
+						var dest = SPath.FromPath(((String)destPt) + "/" + (srcPt.IsWildcard ? SPath.FromPath(srcPt.Directory) : srcPt).GetRelative(path).Path);
 						if (kind == FileKind.File) {
 							try {
 								// Errors are recorded and the walk goes on, so a false result may
@@ -516,7 +517,7 @@ namespace mellatix {
 						return FindFirstFileReturn.Continue;
 					});
 
-					return !hasError;
+					return !hasError && walked != null;
 				}
 			}
 			if ((!destPt.IsExists) || (destPt.IsExists && destPt.IsFile)) {
@@ -860,12 +861,14 @@ namespace mellatix {
 		}
 		public SPath GetRelative(SPath path)
 		{
-			// Plain prefix test with case: "C:/ab" counts as under "C:/a", and a difference in
-			// letter case gives null.
+			// Prefix test with case that ends at a separator: "C:/ab" is not under "C:/a", and a
+			// difference in letter case gives null.
 			if (path.SlashedFullPath.IndexOf(SlashedFullPath) == 0) {
 				String relative = path.SlashedFullPath.Substring(SlashedFullPath.Length);
 				if (relative.StartsWith("/") || relative.StartsWith("\\")) {
 					relative = relative.Substring(1);
+				} else if (relative.Length > 0 && !SlashedFullPath.EndsWith("/")) {
+					return null;
 				}
 				return new SPath(relative);
 			} else {
@@ -944,9 +947,8 @@ namespace mellatix {
 		// 対象が同一か調べる場合に用いる
 		public override int GetHashCode()
 		{
-			// Uses case-sensitive hashing, while Equals ignores case; two SPaths equal by Equals
-			// may hash differently.
-			return SlashedFullPath.GetHashCode();
+			// Hashes ignoring case, as Equals compares.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(SlashedFullPath);
 		}
 
 		// 対象が同一か調べる場合に用いる

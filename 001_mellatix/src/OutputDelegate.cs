@@ -11,6 +11,7 @@ public class OutputDelegate
 {
     protected OutputDelegateManager.Output _delegate;
     protected StringBuilder  _buffer = new StringBuilder();
+    protected bool _lastReturn;
 
     public OutputDelegate(OutputDelegateManager.Output @delegate)
     {
@@ -47,10 +48,18 @@ public class OutputDelegate
                 i = j;
                 break;
             case '\n':
-                OutputImplement(outString.Substring(i, j-i));
+                // The "\n" of a "\r\n" split between two calls ends no second line.
+                if(j > 1 || !_lastReturn)
+                {
+                    OutputImplement(outString.Substring(i, j-i));
+                }
                 i = j;
                 break;
             }
+        }
+        if(outString.Length > 0)
+        {
+            _lastReturn = outString[outString.Length-1] == '\r';
         }
         if(i < outString.Length)
         {

@@ -543,9 +543,9 @@ namespace mellatix
 		/// <returns>比較結果です。</returns>
 		public static bool operator ==(SDate src, SDate date)
 		{
-			// Equality compares fields, not instants, so a span and a date never match. A null
-			// left operand throws NullReferenceException.
-			return src.Equals(date);
+			// Equality compares fields, not instants, so a span and a date never match. Two nulls
+			// are equal, and a null and an SDate are not.
+			return Equals(src, date);
 		}
 
 		/// <summary>
@@ -556,7 +556,7 @@ namespace mellatix
 		/// <returns>比較結果です。</returns>
 		public static bool operator !=(SDate src, SDate date)
 		{
-			return !src.Equals(date);
+			return !Equals(src, date);
 		}
 
 		/// <summary>

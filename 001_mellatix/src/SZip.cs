@@ -25,7 +25,7 @@ namespace mellatix
         /// </summary>
         /// <param name="sourcePath">The source(compressed) path.</param>
         /// <param name="targetPath">The taget(decompress) path.</param>
-        public SZip(string sourcePath, string targetPath) : this(sourcePath, targetPath, false, true)
+        public SZip(string sourcePath, string targetPath) : this(sourcePath, targetPath, false)
         {
         }
 
@@ -360,18 +360,17 @@ namespace mellatix
                     });
 
                     // Exactly one entry that is a directory, for example dest/tmp/file, is
-                    // flattened to dest/file by copying through a fixed temporary folder.
+                    // flattened to dest/file by copying through a temporary folder.
                     if (findResult.Value == 1 && singleDir != null)
                     {
-                        string tmp = Path.Combine(Path.GetTempPath(), "mellatix_zip");
+                        string tmp = Path.Combine(Path.GetTempPath(), "mellatix_zip" + Guid.NewGuid().ToString("N"));
                         string tmp2 = Path.Combine(tmp, "temp");
 
                         FileUtil.Copy(singleDir, tmp2);
                         FileUtil.Delete(destinationDirectory);
                         FileUtil.Copy(tmp2, destinationDirectory);
-                        // The fixed temporary folder is deleted at the end, but it is shared by
-                        // every call, so two extractions running at once would overwrite each
-                        // other.
+                        // The temporary folder is new for each call, so neither another extraction
+                        // nor leftovers of an earlier one mix into it; it is deleted at the end.
                         FileUtil.Delete(tmp);
                     }
                 }

@@ -16,10 +16,9 @@ namespace mellatix {
             xmlSerializer.Serialize(textWriter, toSerialize);
             textWriter.Close();
 
-            // Splitting on both '\n' and '\r' turns a CRLF into an empty entry, so dropping entry
-            // 0 removes only the declaration line. The remaining lines are joined with no
-            // separator, which means multi-line text content loses its line breaks.
-            string[] xmlSplit = textWriter.ToString().Split(new char[] { '\n', '\r' });
+            // Only the first line break splits, so dropping entry 0 removes only the declaration
+            // line and the rest, line breaks in text content included, stays as it is.
+            string[] xmlSplit = textWriter.ToString().Split(new string[] { "\r\n", "\n", "\r" }, 2, StringSplitOptions.None);
             if (xmlSplit.Length > 1) {
                 StringBuilder xmlRemovedSchema = new StringBuilder();
                 for (int n = 1; n < xmlSplit.Length; n++) {
