@@ -8,7 +8,7 @@ using Microsoft.Win32;
 namespace TCPDebugTrace {
   /// <summary>
   /// Sends traces and install notices to HOST; ErrorMessage holds the last HttpRequestException
-  /// text.
+  /// text, and a trace send clears it first.
   /// </summary>
   public class TCPDebugTrace {
     private string _errorMessage;
@@ -28,6 +28,7 @@ namespace TCPDebugTrace {
     public async System.Threading.Tasks.Task<bool> SendMessageAsync(
     	string application, string message)
     {
+      _errorMessage = null;
       NameValueCollection query = HttpUtility.ParseQueryString(string.Empty);
       var appl = StrEnc.EncodePassword(Key, application);
       query["application"] = appl;
@@ -35,10 +36,10 @@ namespace TCPDebugTrace {
       // The application name travels encoded in the query string while the message goes as the
       // request body.
       var url = new UriBuilder(HOST + "/process/trace") { Query = query.ToString() }.ToString();
-      using var content = new StringContent(message, System.Text.Encoding.UTF8, "plain/text");
+      using var content = new StringContent(message, System.Text.Encoding.UTF8, "text/plain");
       {
         try {
-          var response = await _client.PostAsync(url, content);
+          using var response = await _client.PostAsync(url, content);
           response.EnsureSuccessStatusCode();
           
           // Only a body of exactly "OK" counts as success; a 2xx reply with other text still
@@ -78,7 +79,9 @@ namespace TCPDebugTrace {
       // is reported.
       bool isNeedsInstallTmp = true;
       try {
-      	using (var key = Registry.CurrentUser.OpenSubKey("Software").OpenSubKey("IXLETO").OpenSubKey("AppsIntall")) {
+      	using (var software = Registry.CurrentUser.OpenSubKey("Software"))
+      	using (var ixleto = software.OpenSubKey("IXLETO"))
+      	using (var key = ixleto.OpenSubKey("AppsIntall")) {
           if ( key.GetValue(applicationCode) != null ) {
          	  isNeedsInstallTmp = false;
           }
@@ -105,13 +108,13 @@ namespace TCPDebugTrace {
       // The marker is written only after the server answers "OK", so a failed report is retried on
       // the next run.
       if ( res ) {
-      	using (var key = Registry.CurrentUser.OpenSubKey("Software", true)
-      		.CreateSubKey("IXLETO", true)
-      		.CreateSubKey("AppsIntall", true)) {
+      	using (var software = Registry.CurrentUser.OpenSubKey("Software", true))
+      	using (var ixleto = software.CreateSubKey("IXLETO", true))
+      	using (var key = ixleto.CreateSubKey("AppsIntall", true)) {
       	  key.SetValue(applicationCode, 1, RegistryValueKind.DWord);
       	}
       }
-      return true;
+      return res;
     }
   }
 }
