@@ -27,7 +27,7 @@ namespace mellatix {
 				int comPos, comPos2;
 
 				int lineCounter = 1;
-				StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
+				using StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
 				while (!reader.EndOfStream) {
 					String line = reader.ReadLine();
 
@@ -83,7 +83,7 @@ namespace mellatix {
 		public static String ReadTextFile(String path, String encoding = null)
 		{
 			try {
-				StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
+				using StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
 				StringBuilder builder = new StringBuilder();
 
 				while (!reader.EndOfStream) {
@@ -105,7 +105,7 @@ namespace mellatix {
 		public static String[] ReadTextFileLines(String path, Boolean excludeEmptyLine = false, String encoding = null)
 		{
 			try {
-				StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
+				using StreamReader reader = new StreamReader(path, StringUtil.GetEncoding(encoding));
 				List<String> list = new List<String>();
 
 				while (!reader.EndOfStream) {
@@ -135,7 +135,7 @@ namespace mellatix {
 		public static bool WriteTextFile(String path, String text, bool append = false, String encoding = null)
 		{
 			try {
-				StreamWriter writer = new StreamWriter(path, append, StringUtil.GetEncoding(encoding));
+				using StreamWriter writer = new StreamWriter(path, append, StringUtil.GetEncoding(encoding));
 				writer.Write(text);
 				writer.Close();
 
@@ -150,7 +150,7 @@ namespace mellatix {
 		public static bool WriteTextFileLines(String path, String[] lines, bool append = false, String encoding = null)
 		{
 			try {
-				StreamWriter writer = new StreamWriter(path, append, StringUtil.GetEncoding(encoding));
+				using StreamWriter writer = new StreamWriter(path, append, StringUtil.GetEncoding(encoding));
 				foreach (String line in lines) {
 					writer.WriteLine(line);
 				}
