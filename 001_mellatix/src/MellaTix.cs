@@ -489,12 +489,14 @@ namespace mellatix {
 						return false;
 					}
 					bool hasError = false;
+					// Found paths are taken relative to the source root, the folder of a wildcard source.
+					SPath srcRoot = srcPt.IsWildcard ? SPath.FromPath(srcPt.Directory) : srcPt;
 					// A folder that cannot be listed makes the walk give null, which counts as an error.
 					int? walked = FindFirstFile(srcPath, true/*proc dir*/, true/*subdir*/, (path, kind) =>
 					{
 						// Rebuilds each found path under the destination using its path relative
-						// to the source root, the folder of a wildcard source.
-						var dest = SPath.FromPath(((String)destPt) + "/" + (srcPt.IsWildcard ? SPath.FromPath(srcPt.Directory) : srcPt).GetRelative(path).Path);
+						// to the source root.
+						var dest = SPath.FromPath(((String)destPt) + "/" + srcRoot.GetRelative(path).Path);
 						if (kind == FileKind.File) {
 							try {
 								// Errors are recorded and the walk goes on, so a false result may
