@@ -18,7 +18,7 @@ internal class Program
         // argument is decoded.
         System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 
-        string? cmdLine = argv.Length > 0 ? CodeEncryptor.DecodePassword(Key, argv[0]) : null;
+        string cmdLine = argv.Length > 0 ? CodeEncryptor.DecodePassword(Key, argv[0]) : null;
         if ( cmdLine == null ) {
             Environment.Exit(-1);
             return;

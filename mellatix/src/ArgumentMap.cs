@@ -35,7 +35,7 @@ namespace mellatix
         this.type = type;
         this.no = no;
       }
-      public override bool Equals(object? obj)
+      public override bool Equals(object obj)
       {
         if (obj is not Item s)
           return false;
@@ -626,7 +626,7 @@ namespace mellatix
       return ToString( ).GetHashCode( );
     }
 
-    public override bool Equals(object? obj)
+    public override bool Equals(object obj)
     {
       if (obj is not ArgumentMap s)
         return false;

@@ -69,7 +69,7 @@ public class Plugin
     /// </summary>
     public IPluginBase CreateInstance()
     {
-        return (IPluginBase)(Activator.CreateInstance(RefType.RefType)!);
+        return (IPluginBase)Activator.CreateInstance(RefType.RefType);
     }
 }
 
@@ -121,7 +121,7 @@ public class PluginGroup : IEnumerable<Plugin>
         }
     }
 
-    public Plugin? this[int index] {
+    public Plugin this[int index] {
         get {
             if(index >= 0 && index < Count)
             {
@@ -135,7 +135,7 @@ public class PluginGroup : IEnumerable<Plugin>
     /// A missing or null name yields null because the catch turns the dictionary's exception into
     /// null. File lookup works the same way.
     /// </summary>
-    public Plugin? this[string name] {
+    public Plugin this[string name] {
         get {
             try {
                 return _pluginHash[name];
@@ -146,7 +146,7 @@ public class PluginGroup : IEnumerable<Plugin>
         }
     }
 
-    public Plugin? GetPulginFromDLLFile(string file)
+    public Plugin GetPulginFromDLLFile(string file)
     {
         try {
             return _dllHash[file];
