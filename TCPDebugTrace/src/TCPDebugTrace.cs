@@ -30,8 +30,7 @@ namespace TCPDebugTrace {
     {
       _errorMessage = null;
       NameValueCollection query = HttpUtility.ParseQueryString(string.Empty);
-      var appl = StrEnc.EncodePassword(Key, application);
-      query["application"] = appl;
+      query["application"] = StrEnc.EncodePassword(Key, application);
       
       // The application name travels encoded in the query string while the message goes as the
       // request body.

@@ -246,19 +246,19 @@ namespace mellatix
 
 			if (gb > 0)
 			{
-				long g = (long)((double)byteSize * 10.0 / (1024.0 * 1024.0 * 1024.0) + 0.5);
+				long g = (long)(byteSize * 10.0 / (1024.0 * 1024.0 * 1024.0) + 0.5);
 				// The size is rounded to tenths before it is split, so 1.96 MB gives "2.0MB"; the
 				// whole part is formatted with thousands separators.
 				return (string.Format("{0:#,0}", g / 10) + "." + OldC.sprintf("%dGB", g % 10));
 			}
 			if (mb > 0)
 			{
-				long m = (long)((double)byteSize * 10.0 / (1024.0 * 1024.0) + 0.5);
+				long m = (long)(byteSize * 10.0 / (1024.0 * 1024.0) + 0.5);
 				return (string.Format("{0:#,0}", m / 10) + "." + OldC.sprintf("%dMB", m % 10));
 			}
 			else if (kb > 0)
 			{
-				long k = (long)((double)byteSize * 10.0 / 1024.0 + 0.5);
+				long k = (long)(byteSize * 10.0 / 1024.0 + 0.5);
 				return (string.Format("{0:#,0}", k / 10) + "." + OldC.sprintf("%dKB", k % 10));
 			}
 			else
@@ -1137,7 +1137,7 @@ namespace mellatix
 					dmy2 = new System.IO.FileStream(filepath, System.IO.FileMode.OpenOrCreate);
 					while (true)
 					{
-						int n = dmy.Read(buf, 0, 8192);
+						int n = dmy.Read(buf, 0, buf.Length);
 						if (n <= 0)
 						{
 							break;

@@ -349,7 +349,7 @@ namespace mellatix
             private void BuildCRC32Table()
             {
                 crcTable = new uint[TABLE_LENGTH];
-                for (uint i = 0; i < 256; i++)
+                for (uint i = 0; i < TABLE_LENGTH; i++)
                 {
                     uint crc = i;
                     for (int j = 0; j < 8; j++)
@@ -367,7 +367,7 @@ namespace mellatix
                 {
                     crc = crcTable[(crc ^ buf[i]) & 0xff] ^ (crc >> 8);
                 }
-                return (uint)(crc ^ 0xffffffff);
+                return crc ^ 0xffffffff;
             }
         }
     }

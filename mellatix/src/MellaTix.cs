@@ -228,10 +228,9 @@ namespace mellatix {
 		}
 		public ByteBuffer GetByteBuffer()
 		{
-			var pos = Length;
 			// Reads Length bytes from the current position, so the whole file is returned only
 			// when the position is at the start.
-			return new ByteBuffer(Reader.ReadBytes((int)pos));
+			return new ByteBuffer(Reader.ReadBytes((int)Length));
 		}
 		public void SetByteBuffer(ByteBuffer bf)
 		{
@@ -401,7 +400,7 @@ namespace mellatix {
 				// ディレクトリ列挙
 				IEnumerable<String> dirs;
 				try {
-					dirs = Directory.EnumerateDirectories((String)pt, "*", SearchOption.TopDirectoryOnly);
+					dirs = Directory.EnumerateDirectories(pt, "*", SearchOption.TopDirectoryOnly);
 				} catch (Exception) {
 					return null;
 				}
@@ -432,7 +431,7 @@ namespace mellatix {
 			// ファイル列挙
 			IEnumerable<String> files;
 			// Unlike folder listing, a failure here is not caught and throws to the caller.
-			files = Directory.EnumerateFiles((String)pt, filter, SearchOption.TopDirectoryOnly);
+			files = Directory.EnumerateFiles(pt, filter, SearchOption.TopDirectoryOnly);
 			if (isSort) {
 				files = files.OrderBy(v => v.ToLower());
 			}

@@ -217,9 +217,8 @@ namespace mellatix
             }
             else
             {
-                string temp = exUri;
                 // Anything that does not start with "@" or "#" is treated as a file system path.
-                _path = SPath.FromPath(temp);
+                _path = SPath.FromPath(exUri);
                 _uri = Resource.Uri(_path);
             }
         }
