@@ -76,20 +76,20 @@ namespace TCPDebugTrace {
     {
       // Any failure reading the registry, such as a missing key, leaves this true so the install
       // is reported.
-      bool isNeedsInstallTmp = true;
+      bool needsInstall = true;
       try {
       	using (var software = Registry.CurrentUser.OpenSubKey("Software"))
       	using (var ixleto = software.OpenSubKey("IXLETO"))
       	using (var key = ixleto.OpenSubKey("AppsIntall")) {
           if ( key.GetValue(applicationCode) != null ) {
-         	  isNeedsInstallTmp = false;
+         	  needsInstall = false;
           }
         }
       }
       catch {
       }
       // Already recorded for this user, so nothing is sent and the result is success.
-      if ( !(isNeedsInstallTmp) )
+      if ( !needsInstall )
         return true;
 
       NameValueCollection query = HttpUtility.ParseQueryString(string.Empty);

@@ -1121,28 +1121,28 @@ namespace mellatix
 				}
 				SAssembly asm = ( (type == null) ? SAssembly.GetEntry() : SAssembly.GetTypeAssembly(type) );
 				resourcePath = asm.RefAssembly.GetName().Name + "." + resourcePath.Replace('/', '.');
-				System.IO.Stream dmy = null;
-				System.IO.Stream dmy2 = null;
+				System.IO.Stream stm = null;
+				System.IO.Stream fs = null;
 				try
 				{
 					System.IO.Directory.CreateDirectory(tmp);
-					dmy = asm.RefAssembly.GetManifestResourceStream(resourcePath);
-					if (dmy == null)
+					stm = asm.RefAssembly.GetManifestResourceStream(resourcePath);
+					if (stm == null)
 					{
 						return ( null );
 					}
 					var buf = new byte[8192];
 					// OpenOrCreate doesn't truncate, so an existing longer file would keep its
 					// extra tail.
-					dmy2 = new System.IO.FileStream(filepath, System.IO.FileMode.OpenOrCreate);
+					fs = new System.IO.FileStream(filepath, System.IO.FileMode.OpenOrCreate);
 					while (true)
 					{
-						int n = dmy.Read(buf, 0, buf.Length);
+						int n = stm.Read(buf, 0, buf.Length);
 						if (n <= 0)
 						{
 							break;
 						}
-						dmy2.Write(buf, 0, n);
+						fs.Write(buf, 0, n);
 					}
 				}
 				catch ( System.IO.IOException )
@@ -1151,13 +1151,13 @@ namespace mellatix
 				}
 				finally	// exit で finally 節は実行される。
 				{
-					if (dmy != null)
+					if (stm != null)
 					{
-						dmy.Close();
+						stm.Close();
 					}
-					if (dmy2 != null)
+					if (fs != null)
 					{
-						dmy2.Close();
+						fs.Close();
 					}
 				}
 				return ( filepath );

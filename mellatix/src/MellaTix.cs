@@ -1016,11 +1016,11 @@ namespace mellatix {
 		private void SetMimeTypes()
 		{
 			// リソースからファイル拡張子/MIMEType情報の読み込みと設定
-			string @string = Resource.ReadTextResource("resources/mimeTypes.txt", null, typeof(SMime));
+			string text = Resource.ReadTextResource("resources/mimeTypes.txt", null, typeof(SMime));
 			// The resource is read as pairs of lines: a space-separated extension list, then its
 			// MIME type. A trailing odd line is ignored, and the first mapping of a repeated
 			// extension is kept.
-			var list = @string.Split('\n');
+			var list = text.Split('\n');
 			for (int i = 0; i < (list.Length / 2); i++) {
 				var exts = list[i * 2].Split(' ');
 				var mimetype = list[i * 2 + 1].Trim();

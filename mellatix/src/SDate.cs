@@ -457,10 +457,10 @@ namespace mellatix
 					// and month 0. Example: 90061 seconds gives 1 day, 1 hour, 1 minute, 1 second.
 					// A negative difference gives negative fields, since C# division truncates
 					// toward zero.
-					long ticks = (long)(st - dt).TotalSeconds;
+					long seconds = (long)(st - dt).TotalSeconds;
 					// More than about 5.9 million years of days would overflow the int cast, but
 					// DateTime's range keeps the difference well inside that.
-					return new SDate(0, 0, (int)(ticks / (24 * 60 * 60)), (int)((ticks / (60 * 60)) % 24), (int)((ticks / 60) % 60), (int)(ticks % 60));
+					return new SDate(0, 0, (int)(seconds / (24 * 60 * 60)), (int)((seconds / (60 * 60)) % 24), (int)((seconds / 60) % 60), (int)(seconds % 60));
 				}
 			}
 			else

@@ -13,7 +13,7 @@ namespace mellatix
     public class SZip
     {
         SPath _sourcePath;
-        SPath _targetParh;
+        SPath _targetPath;
         string _password;
         bool _compressMode;
         bool _isTemporarySource;
@@ -54,7 +54,7 @@ namespace mellatix
             // Both paths are resolved before any branch runs, so the temporary-path helpers below
             // can replace them while the originals stay in sourceFile and _originalTargetPath.
             _sourcePath = SPath.FromPath(sourcePath);
-            _targetParh = SPath.FromPath(targetPath);
+            _targetPath = SPath.FromPath(targetPath);
             _compressMode = compressMode;
             if (_compressMode)
             {
@@ -88,8 +88,8 @@ namespace mellatix
         /// <param name="targetPath">The taget path.</param>
         public SZip(string targetPath)
         {
-            _targetParh = SPath.FromPath(targetPath);
-            if (_targetParh.Extension != "zip")
+            _targetPath = SPath.FromPath(targetPath);
+            if (_targetPath.Extension != "zip")
             {
                 throw new ArgumentException("The target path should be zip file.");
             }
@@ -113,8 +113,8 @@ namespace mellatix
         {
             // The requested file path is kept here because DoDecompress needs its name and
             // location after the extraction.
-            _originalTargetPath = new SPath(_targetParh);
-            _targetParh = SPath.FromTempBase("SZip");
+            _originalTargetPath = new SPath(_targetPath);
+            _targetPath = SPath.FromTempBase("SZip");
             _isTemporaryTarget = true;
         }
 
@@ -169,11 +169,11 @@ namespace mellatix
                 return false;
             }
 
-            if (_targetParh.IsExists)
+            if (_targetPath.IsExists)
             {
                 // Any existing archive at the target is removed first, so the result holds only
                 // the current source.
-                File.Delete(_targetParh);
+                File.Delete(_targetPath);
             }
 
             var zip = new FastZip();
@@ -187,7 +187,7 @@ namespace mellatix
             }
 
             // True means recurse into subdirectories, and a null filter takes every file.
-            zip.CreateZip(_targetParh, _sourcePath, true, null);
+            zip.CreateZip(_targetPath, _sourcePath, true, null);
 
             if (_isTemporarySource)
             {
@@ -205,10 +205,10 @@ namespace mellatix
                 return false;
             }
 
-            if (_targetParh.IsExists)
+            if (_targetPath.IsExists)
             {
                 // Deleting the target first means extraction starts from an empty directory.
-                FileUtil.Delete(_targetParh);
+                FileUtil.Delete(_targetPath);
             }
 
             var zip = new FastZip();
@@ -221,19 +221,19 @@ namespace mellatix
             }
 
             // An empty filter extracts every entry.
-            zip.ExtractZip(_sourcePath, _targetParh, "");
+            zip.ExtractZip(_sourcePath, _targetPath, "");
 
             if (_isTemporaryTarget)
             {
                 // This requires the archive to contain an entry at its root named exactly like the
                 // original target file, or File.Copy throws.
-                string fromFilePath = Path.Combine(_targetParh, _originalTargetPath.Name);
+                string fromFilePath = Path.Combine(_targetPath, _originalTargetPath.Name);
                 if (_originalTargetPath.IsExists)
                 {
                     File.Delete(_originalTargetPath);
                 }
                 File.Copy(fromFilePath, _originalTargetPath);
-                FileUtil.Delete(_targetParh);
+                FileUtil.Delete(_targetPath);
             }
             return true;
         }

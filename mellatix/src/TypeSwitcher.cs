@@ -27,7 +27,7 @@ namespace mellatix
 
 			// Throws on a null source. Matching uses the exact runtime type, so a derived type
 			// never matches its base entry.
-			var tmp = source.GetType();
+			var sourceType = source.GetType();
 			// 最初から見る
 			for (int i=0; i < list.Length; i+=2)
 			{
@@ -36,7 +36,7 @@ namespace mellatix
 				{
 					// Only the first matching pair runs. Pairs after the match are not checked for
 					// bad entries.
-					if (n == tmp)
+					if (n == sourceType)
 					{
 						if (!(list[i + 1] is Action act))
 						{
